@@ -45,7 +45,7 @@ public class BomInventoryLicenseService(
         }
     }
 
-    public virtual async Task<(int recipes, int maxRecipes)> GetTrialUsageAsync(int storeId)
+    public virtual async Task<(int used, int allowed)> GetTrialUsageAsync(int storeId)
     {
         try
         {

@@ -37,7 +37,7 @@ namespace Nop.Plugin.Misc.BomInventory.Data.Migrations
                 foreach (var kvp in BomInventoryLocaleResources.Resources)
                 {
                     var resourceName = kvp.Key;
-                    var resourceValue = isSpanish ? kvp.Value.SpanishValue : kvp.Value.EnValue;
+                    var resourceValue = isSpanish ? kvp.Value.Spanish : kvp.Value.English;
 
                     // Use case-insensitive comparison on the SQL side via lower().
                     var existing = resourcesTable.FirstOrDefault(x => x.ResourceName.ToLower() == resourceName.ToLower() && x.LanguageId == language.Id);

@@ -128,8 +128,8 @@ public class RecipeModelFactory : IRecipeModelFactory
         };
 
         IPagedList<ProductRecipe> recipes = await _recipeService.GetAllRecipesAsync(
-            name: searchModel.SearchProductName,
-            active: active,
+            finishedProductName: searchModel.SearchProductName,
+            activeOnly: active,
             pageIndex: searchModel.Page - 1,
             pageSize: searchModel.PageSize);
 
@@ -179,8 +179,8 @@ public class RecipeModelFactory : IRecipeModelFactory
     {
         return new List<SelectListItem>
         {
-            new() { Value = ((int)DeductionMode.AssembleOnSale).ToString(), Text = await ResourceAsync("Edit.DeductionMode.AssembleOnSale") },
-            new() { Value = ((int)DeductionMode.ProduceAhead).ToString(), Text = await ResourceAsync("Edit.DeductionMode.ProduceAhead") }
+            new() { Value = ((int)RecipeDeductionMode.AssembleOnSale).ToString(), Text = await ResourceAsync("Edit.RecipeDeductionMode.AssembleOnSale") },
+            new() { Value = ((int)RecipeDeductionMode.ProduceAhead).ToString(), Text = await ResourceAsync("Edit.RecipeDeductionMode.ProduceAhead") }
         };
     }
 
@@ -212,7 +212,7 @@ public class RecipeModelFactory : IRecipeModelFactory
             model ??= new RecipeModel
             {
                 Active = true,
-                DeductionModeId = (int)DeductionMode.AssembleOnSale
+                DeductionModeId = (int)RecipeDeductionMode.AssembleOnSale
             };
 
             if (prefillFinishedProductId > 0)
@@ -297,7 +297,7 @@ public class RecipeModelFactory : IRecipeModelFactory
         if (finished != null)
         {
             model.FinishedProductCost = finished.ProductCost;
-            model.TracksOwnStockNote = recipe.Active && recipe.DeductionModeId == (int)DeductionMode.AssembleOnSale
+            model.TracksOwnStockNote = recipe.Active && recipe.DeductionModeId == (int)RecipeDeductionMode.AssembleOnSale
                 && finished.ManageInventoryMethod != ManageInventoryMethod.DontManageStock;
         }
 

@@ -63,7 +63,7 @@ namespace Nop.Plugin.Misc.BomInventory.Data.Migrations
                 !Schema.Table(recipeTable).Column("DeductionModeId").Exists())
             {
                 Alter.Table(recipeTable).AddColumn("DeductionModeId").AsInt32().NotNullable()
-                    .SetExistingRowsTo((int)RecipeDeductionMode.Automatic);
+                    .SetExistingRowsTo((int)RecipeDeductionMode.AssembleOnSale);
             }
 
             CreateIndexIfNotExists<ProductRecipe>("IX_LSBI_ProductRecipe_Finished_Store", true, nameof(ProductRecipe.FinishedProductId), nameof(ProductRecipe.StoreId));
