@@ -152,13 +152,31 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
 
             var english = new Language { Name = "English", LanguageCulture = "en-US", UniqueSeoCode = "en", Published = true, DisplayOrder = 1 };
             await languages.InsertAsync(english);
-            await languages.InsertAsync(new Language { Name = "Español", LanguageCulture = "es-MX", UniqueSeoCode = "es", Published = true, DisplayOrder = 2 });
+            var spanish = new Language { Name = "Español", LanguageCulture = "es-MX", UniqueSeoCode = "es", Published = true, DisplayOrder = 2 };
+            await languages.InsertAsync(spanish);
             await provider.GetRequiredService<IRepository<Store>>().InsertAsync(new Store
             {
                 Name = "Stand-in store",
                 Url = NopConfiguration.StoreUrl(provider.GetRequiredService<IConfiguration>())
             });
             await provider.GetRequiredService<ISettingService>().SaveSettingAsync(new LocalizationSettings { DefaultAdminLanguageId = english.Id });
+
+            // the host's own strings that plugin pages use
+            var localization = provider.GetRequiredService<ILocalizationService>();
+            await localization.AddOrUpdateLocaleResourceAsync(new Dictionary<string, string>
+            {
+                ["Admin.Common.Save"] = "Save",
+                ["Admin.Common.SaveContinue"] = "Save and Continue Edit",
+                ["Admin.Common.Delete"] = "Delete",
+                ["Admin.Plugins.Saved"] = "The plugin has been updated successfully."
+            }, english.Id);
+            await localization.AddOrUpdateLocaleResourceAsync(new Dictionary<string, string>
+            {
+                ["Admin.Common.Save"] = "Guardar",
+                ["Admin.Common.SaveContinue"] = "Guardar y continuar editando",
+                ["Admin.Common.Delete"] = "Eliminar",
+                ["Admin.Plugins.Saved"] = "El plugin se ha actualizado correctamente."
+            }, spanish.Id);
 
             var products = provider.GetRequiredService<IRepository<Product>>();
             var catalog = JsonSerializer.Deserialize<List<Product>>(await File.ReadAllTextAsync(Path.Combine(AppContext.BaseDirectory, "sample-catalog.json")))!;

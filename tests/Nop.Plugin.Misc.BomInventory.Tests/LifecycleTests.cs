@@ -64,7 +64,7 @@ public class LifecycleTests
 
         Assert.Equal(0L, await nop.ScalarAsync("SELECT count(*) FROM \"Setting\" WHERE \"Name\" LIKE 'bominventorysettings.%'"));
         Assert.DoesNotContain("Misc.BomInventory", (await nop.GetAsync<ISettingService, WidgetSettings>(s => s.LoadSettingAsync<WidgetSettings>())).ActiveWidgetSystemNames);
-        Assert.Equal(0L, await nop.ScalarAsync("SELECT count(*) FROM \"LocaleStringResource\""));
+        Assert.Equal(0L, await nop.ScalarAsync("SELECT count(*) FROM \"LocaleStringResource\" WHERE \"ResourceName\" LIKE 'Plugins.Misc.BomInventory.%'"));
         Assert.Equal(0L, await nop.ScalarAsync("SELECT count(*) FROM \"PermissionRecord\""));
         Assert.Null(await nop.GetAsync<IScheduleTaskService, Nop.Core.Domain.ScheduleTasks.ScheduleTask>(s => s.GetTaskByTypeAsync(TaskType)));
         Assert.Equal(deleteData ? 0L : 2L, await nop.ScalarAsync("SELECT count(*) FROM information_schema.tables WHERE table_name LIKE 'LSBI_%'"));

@@ -3,6 +3,8 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Npgsql;
 using Nop.Core;
+using Nop.Plugin.Misc.BomInventory.Domain;
+using Nop.Plugin.Misc.BomInventory.Services;
 using Nop.Services.Plugins;
 using Nop.Web.Framework.Infrastructure.Extensions;
 
@@ -56,6 +58,33 @@ public sealed class TestNop : IAsyncDisposable
     {
         using var scope = Services.CreateScope();
         return await action(scope.ServiceProvider.GetRequiredService<T>());
+    }
+
+    /// <summary>Saves a recipe through the plugin's recipe service.</summary>
+    public async Task<int> AddRecipeAsync(int finishedProductId, RecipeDeductionMode mode, bool active,
+        params (int ProductId, decimal Quantity, decimal WastePercent)[] components)
+    {
+        using var scope = Services.CreateScope();
+        var recipeService = scope.ServiceProvider.GetRequiredService<IProductRecipeService>();
+        var recipe = new ProductRecipe
+        {
+            FinishedProductId = finishedProductId,
+            DeductionMode = mode,
+            Active = active,
+            CreatedOnUtc = DateTime.UtcNow,
+            UpdatedOnUtc = DateTime.UtcNow
+        };
+        await recipeService.InsertRecipeAsync(recipe);
+        foreach (var (productId, quantity, waste) in components)
+            await recipeService.InsertComponentAsync(new RecipeComponent
+            {
+                ProductRecipeId = recipe.Id,
+                ComponentProductId = productId,
+                Quantity = quantity,
+                WastePercent = waste
+            });
+
+        return recipe.Id;
     }
 
     public async Task<object> ScalarAsync(string sql)

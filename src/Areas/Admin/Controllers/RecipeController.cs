@@ -197,8 +197,9 @@ public class RecipeController : BasePluginController
             var storeId = await _storeContext.GetActiveStoreScopeConfigurationAsync();
             if (await _licenseService.IsRecipeActivationLockedAsync(storeId))
             {
-                _notificationService.WarningNotification(
-                    await _localizationService.GetResourceAsync("Plugins.Misc.BomInventory.Trial.RecipeQuotaReached"));
+                _notificationService.WarningNotification(string.Format(
+                    await _localizationService.GetResourceAsync("Plugins.Misc.BomInventory.Trial.RecipeQuotaReached"),
+                    BomInventoryLicenseDefaults.TrialActiveRecipeQuota));
                 model.Active = false;
             }
         }
@@ -258,8 +259,9 @@ public class RecipeController : BasePluginController
             var storeId = await _storeContext.GetActiveStoreScopeConfigurationAsync();
             if (await _licenseService.IsRecipeActivationLockedAsync(storeId))
             {
-                _notificationService.WarningNotification(
-                    await _localizationService.GetResourceAsync("Plugins.Misc.BomInventory.Trial.RecipeQuotaReached"));
+                _notificationService.WarningNotification(string.Format(
+                    await _localizationService.GetResourceAsync("Plugins.Misc.BomInventory.Trial.RecipeQuotaReached"),
+                    BomInventoryLicenseDefaults.TrialActiveRecipeQuota));
                 model.Active = false;
             }
         }

@@ -179,8 +179,8 @@ public class RecipeModelFactory : IRecipeModelFactory
     {
         return new List<SelectListItem>
         {
-            new() { Value = ((int)RecipeDeductionMode.AssembleOnSale).ToString(), Text = await ResourceAsync("Edit.RecipeDeductionMode.AssembleOnSale") },
-            new() { Value = ((int)RecipeDeductionMode.ProduceAhead).ToString(), Text = await ResourceAsync("Edit.RecipeDeductionMode.ProduceAhead") }
+            new() { Value = ((int)RecipeDeductionMode.AssembleOnSale).ToString(), Text = await ResourceAsync("Edit.DeductionMode.AssembleOnSale") },
+            new() { Value = ((int)RecipeDeductionMode.ProduceAhead).ToString(), Text = await ResourceAsync("Edit.DeductionMode.ProduceAhead") }
         };
     }
 
