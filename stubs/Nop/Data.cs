@@ -188,7 +188,10 @@ namespace Nop.Data.Extensions
 {
     public static class FluentMigratorExtensions
     {
-        /// <summary>Creates the entity's named table: identity Id key, the builder's columns, then the other columns by their type.</summary>
+        /// <summary>
+        /// Creates the entity's named table: identity Id key, the builder's columns, then the other columns by their type
+        /// (strings as citext: nopCommerce compares text without case on PostgreSQL).
+        /// </summary>
         public static CreateTableExpressionBuilder TableFor<TEntity>(this ICreateExpressionRoot expressionRoot) where TEntity : BaseEntity
         {
             var type = typeof(TEntity);
@@ -208,7 +211,7 @@ namespace Nop.Data.Extensions
                     : propertyType == typeof(bool) ? column.AsBoolean()
                     : propertyType == typeof(decimal) ? column.AsDecimal(18, 4)
                     : propertyType == typeof(DateTime) ? column.AsDateTime2()
-                    : column.AsString(int.MaxValue);
+                    : column.AsCustom("citext");
 
                 if (property.PropertyType == typeof(string) || propertyType != property.PropertyType)
                     typed.Nullable();

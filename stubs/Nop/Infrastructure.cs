@@ -142,6 +142,13 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                     await new NpgsqlCommand($"CREATE DATABASE \"{database}\"", admin).ExecuteNonQueryAsync();
             }
 
+            await using (var nop = new NpgsqlConnection(NopConfiguration.ConnectionString(services.GetRequiredService<IConfiguration>())))
+            {
+                await nop.OpenAsync();
+                await new NpgsqlCommand("CREATE EXTENSION IF NOT EXISTS citext", nop).ExecuteNonQueryAsync();
+                await nop.ReloadTypesAsync();
+            }
+
             using var scope = services.CreateScope();
             var provider = scope.ServiceProvider;
             provider.GetRequiredService<IMigrationManager>().ApplyUpMigrations(typeof(HostSchemaMigration).Assembly);

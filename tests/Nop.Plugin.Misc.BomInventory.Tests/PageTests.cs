@@ -1,9 +1,13 @@
 using System.Net;
+using System.Text.Json;
 using Nop.Plugin.Misc.BomInventory.Domain;
 
 namespace Nop.Plugin.Misc.BomInventory.Tests;
 
-/// <summary>One host with the sample catalog (1 flour, 2 sugar, 3 egg, 4 gift box, 5 kit, 6 cookie batch) and two recipes.</summary>
+/// <summary>
+/// One host with the sample catalog (1 flour, 2 sugar, 3 egg, 4 gift box, 5 kit, 6 cookie batch), two active
+/// recipes and an inactive one whose component product (999) is missing.
+/// </summary>
 public sealed class PageHost : IAsyncLifetime
 {
     public TestHost Host { get; private set; }
@@ -15,6 +19,7 @@ public sealed class PageHost : IAsyncLifetime
         Host = await TestHost.StartAsync();
         KitRecipeId = await Host.Nop.AddRecipeAsync(5, RecipeDeductionMode.AssembleOnSale, true, (1, 2m, 10m), (4, 1m, 0m));
         BatchRecipeId = await Host.Nop.AddRecipeAsync(6, RecipeDeductionMode.ProduceAhead, true, (1, 0.5m, 0m), (3, 2m, 0m));
+        await Host.Nop.AddRecipeAsync(3, RecipeDeductionMode.AssembleOnSale, false, (999, 1m, 0m));
     }
 
     public async Task DisposeAsync() => await Host.DisposeAsync();
@@ -44,6 +49,53 @@ public class PageTests(PageHost fixture) : IClassFixture<PageHost>
         {
             await Host.GetAsync("/Admin/Common/SetLanguage/1");
         }
+    }
+
+    [Fact]
+    public async Task RecipeGrid_FiltersByNameAndState_AndComputesEachRow()
+    {
+        async Task<JsonElement[]> Grid(string name, int state) => JsonDocument.Parse(await Host.PostAsync("/Admin/Recipe/List", "/Admin/Recipe/RecipeList",
+            ("SearchProductName", name), ("SearchActiveId", state.ToString()), ("Start", "0"), ("Length", "15"))).RootElement.GetProperty("Data").EnumerateArray().ToArray();
+
+        var kit = Assert.Single(await Grid("gift kit", 0));
+        Assert.Equal("KIT-BAKE", kit.GetProperty("FinishedProductSku").GetString());
+        Assert.Equal(10, kit.GetProperty("DeductionModeId").GetInt32());
+        Assert.Equal(2, kit.GetProperty("ComponentCount").GetInt32());
+        Assert.Equal(8, kit.GetProperty("ProducibleQuantity").GetInt32()); // least of floor(100 / 2.2) and floor(8 / 1)
+        Assert.Equal(3.26m, kit.GetProperty("RollupCost").GetDecimal()); // 0.80 x 2.2 + 1.50 x 1
+        Assert.False(kit.GetProperty("HasMissingComponent").GetBoolean());
+
+        var inactive = Assert.Single(await Grid("egg", 2));
+        Assert.Equal("Egg", inactive.GetProperty("FinishedProductName").GetString());
+        Assert.True(inactive.GetProperty("HasMissingComponent").GetBoolean());
+        Assert.Equal(0, inactive.GetProperty("ProducibleQuantity").GetInt32());
+
+        Assert.Equal(2, (await Grid("", 1)).Length);
+        Assert.Single(await Grid("EGG", 0));
+        Assert.Empty(await Grid("gift kit", 2));
+    }
+
+    [Fact]
+    public async Task CreatingAValidRecipe_SavesItAndListsIt()
+    {
+        var page = await Host.PostAsync("/Admin/Recipe/Create", "/Admin/Recipe/Create", JobTests.RecipeForm(2, RecipeDeductionMode.AssembleOnSale, false, (0, 1, 1m, 0m)));
+
+        Assert.Contains("The recipe was created.", page);
+        Assert.Contains("Recipes (bill of materials)", page);
+        Assert.Equal(1L, await Host.Nop.ScalarAsync("SELECT count(*) FROM \"LSBI_ProductRecipe\" r JOIN \"LSBI_RecipeComponent\" c ON c.\"ProductRecipeId\" = r.\"Id\" WHERE r.\"FinishedProductId\" = 2"));
+        Assert.Contains("Sugar (kg)", await Host.PostAsync("/Admin/Recipe/List", "/Admin/Recipe/RecipeList", ("SearchProductName", "sugar"), ("Length", "15")));
+    }
+
+    [Fact]
+    public async Task ProductSearch_AnswersTheMatchingProductsAsJson()
+    {
+        var product = Assert.Single(JsonDocument.Parse(await Host.GetAsync("/Admin/Recipe/ProductSearch?term=flo")).RootElement.EnumerateArray());
+
+        Assert.Equal(1, product.GetProperty("Id").GetInt32());
+        Assert.Equal("Flour (kg)", product.GetProperty("Name").GetString());
+        Assert.Equal("FLOUR", product.GetProperty("Sku").GetString());
+        Assert.Equal(100, product.GetProperty("StockQuantity").GetInt32());
+        Assert.Equal(0.8m, product.GetProperty("ProductCost").GetDecimal());
     }
 
     [Fact]
