@@ -175,6 +175,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                 ["Admin.Common.Save"] = "Save",
                 ["Admin.Common.SaveContinue"] = "Save and Continue Edit",
                 ["Admin.Common.Delete"] = "Delete",
+                ["Admin.Common.Search"] = "Search",
                 ["Admin.Plugins.Saved"] = "The plugin has been updated successfully."
             }, english.Id);
             await localization.AddOrUpdateLocaleResourceAsync(new Dictionary<string, string>
@@ -182,6 +183,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                 ["Admin.Common.Save"] = "Guardar",
                 ["Admin.Common.SaveContinue"] = "Guardar y continuar editando",
                 ["Admin.Common.Delete"] = "Eliminar",
+                ["Admin.Common.Search"] = "Buscar",
                 ["Admin.Plugins.Saved"] = "El plugin se ha actualizado correctamente."
             }, spanish.Id);
 
