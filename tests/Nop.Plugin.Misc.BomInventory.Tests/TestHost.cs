@@ -68,6 +68,7 @@ public sealed class TestHost : IAsyncDisposable
             }
             catch (HttpRequestException exception)
             {
+                await host.DisposeAsync();
                 throw new InvalidOperationException($"The host did not start: {output}", exception);
             }
         }
