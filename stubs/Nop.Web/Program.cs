@@ -46,7 +46,7 @@ using (var scope = app.Services.CreateScope())
 }
 
 app.UseRouting();
-foreach (var startup in TypeFinder.FindClassesOfType(typeof(INopStartup)).Select(t => (INopStartup)Activator.CreateInstance(t)!).OrderBy(s => s.Order))
+foreach (var startup in Nop.Web.Framework.Infrastructure.Extensions.ServiceCollectionExtensions.Startups())
     startup.Configure(app);
 app.MapControllerRoute("areas", "{area:exists}/{controller=Plugin}/{action=List}/{id?}");
 app.MapGet("/", () => Results.Redirect("/Admin/Plugin/List"));

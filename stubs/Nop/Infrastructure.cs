@@ -39,6 +39,10 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
 {
     public static class ServiceCollectionExtensions
     {
+        /// <summary>Every INopStartup found, in their order.</summary>
+        public static IEnumerable<INopStartup> Startups() => TypeFinder.FindClassesOfType(typeof(INopStartup))
+            .Select(type => (INopStartup)Activator.CreateInstance(type)!).OrderBy(startup => startup.Order);
+
         public const string LicenseHeartbeatClientName = "bom-inventory-license-heartbeat";
 
         public static IServiceCollection AddNopServices(this IServiceCollection services, IConfiguration configuration, PluginsInfo plugins)
@@ -87,7 +91,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                 foreach (var consumer in consumerType.GetInterfaces().Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IConsumer<>)))
                     services.AddScoped(consumer, consumerType);
 
-            foreach (var startup in TypeFinder.FindClassesOfType(typeof(INopStartup)).Select(t => (INopStartup)Activator.CreateInstance(t)!).OrderBy(s => s.Order))
+            foreach (var startup in Startups())
                 startup.ConfigureServices(services, configuration);
 
             // no request leaves this machine: the plugin's licence server is a stand-in that refuses everything
