@@ -95,11 +95,17 @@ public class JobTests
         Assert.Equal(5m, await host.Nop.ScalarAsync($"SELECT \"WastePercent\" FROM \"LSBI_RecipeComponent\" WHERE \"Id\" = {ids[2]}"));
         Assert.Equal("1,2,4", await host.Nop.ScalarAsync($"SELECT string_agg(\"ComponentProductId\"::text, ',' ORDER BY \"DisplayOrder\") FROM \"LSBI_RecipeComponent\" WHERE \"ProductRecipeId\" = {id}"));
 
+        await host.Nop.AddRecipeAsync(6, RecipeDeductionMode.ProduceAhead, true, (1, 1m, 0m));
+        page = await host.PostAsync($"/Admin/Recipe/Edit/{id}", $"/Admin/Recipe/Edit/{id}",
+            [("Id", id.ToString()), .. RecipeForm(6, RecipeDeductionMode.AssembleOnSale, true, (ids[1], 1, 1m, 0m))]);
+        Assert.Contains("This product already has a recipe.", page);
+        Assert.Equal(5, await host.Nop.ScalarAsync($"SELECT \"FinishedProductId\" FROM \"LSBI_ProductRecipe\" WHERE \"Id\" = {id}"));
+
         page = await host.PostAsync($"/Admin/Recipe/Edit/{id}", $"/Admin/Recipe/Delete/{id}");
 
         Assert.Contains("The recipe was deleted.", page);
-        Assert.Equal(0L, await host.Nop.ScalarAsync("SELECT count(*) FROM \"LSBI_ProductRecipe\""));
-        Assert.Equal(0L, await host.Nop.ScalarAsync("SELECT count(*) FROM \"LSBI_RecipeComponent\""));
+        Assert.Equal(1L, await host.Nop.ScalarAsync("SELECT count(*) FROM \"LSBI_ProductRecipe\""));
+        Assert.Equal(0L, await host.Nop.ScalarAsync($"SELECT count(*) FROM \"LSBI_RecipeComponent\" WHERE \"ProductRecipeId\" = {id}"));
     }
 
     [Fact]

@@ -247,6 +247,13 @@ public class RecipeController : BasePluginController
         if (recipe is null)
             return RedirectToAction("List");
 
+        var existingRecipe = await _recipeService.GetRecipeByFinishedProductIdAsync(model.FinishedProductId);
+        if (existingRecipe is not null && existingRecipe.Id != recipe.Id)
+        {
+            ModelState.AddModelError(string.Empty,
+                await _localizationService.GetResourceAsync("Plugins.Misc.BomInventory.Validation.RecipeExists"));
+        }
+
         if (!await ValidateRecipeGraphAsync(model) || !ModelState.IsValid)
         {
             model = await _recipeModelFactory.PrepareRecipeModelAsync(model, recipe);
