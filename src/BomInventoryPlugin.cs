@@ -35,9 +35,6 @@ public class BomInventoryPlugin(
 {
     private const string WidgetSystemName = "Misc.BomInventory";
 
-    private const string HeartbeatTaskTypeName =
-        "Nop.Plugin.Misc.BomInventory.Services.ScheduleTasks.LicenseHeartbeatTask, Nop.Plugin.Misc.BomInventory";
-
     private async Task SeedLocaleResourcesAsync()
     {
         await localizationService.AddOrUpdateLocaleResourceAsync(BomInventoryLocaleResources.Resources.ToDictionary(
@@ -70,7 +67,7 @@ public class BomInventoryPlugin(
 
     private async Task EnsureHeartbeatScheduleTaskAsync()
     {
-        var existing = await scheduleTaskService.GetTaskByTypeAsync(HeartbeatTaskTypeName);
+        var existing = await scheduleTaskService.GetTaskByTypeAsync(BomInventoryDefaults.HeartbeatTaskType);
 
         if (!BomInventoryLicenseDefaults.EnforcementOn)
         {
@@ -88,9 +85,9 @@ public class BomInventoryPlugin(
             Enabled = true,
             StopOnError = false,
             LastEnabledUtc = DateTime.UtcNow,
-            Name = "BOM Inventory license validation",
-            Type = HeartbeatTaskTypeName,
-            Seconds = 21600
+            Name = BomInventoryDefaults.HeartbeatTaskName,
+            Type = BomInventoryDefaults.HeartbeatTaskType,
+            Seconds = BomInventoryDefaults.HeartbeatTaskPeriodSeconds
         });
     }
 
@@ -185,7 +182,7 @@ public class BomInventoryPlugin(
         foreach (var systemName in BomInventoryPermissionConfigManager.AllPermissionSystemNames)
             await permissionService.DeletePermissionAsync(systemName);
 
-        var heartbeatTask = await scheduleTaskService.GetTaskByTypeAsync(HeartbeatTaskTypeName);
+        var heartbeatTask = await scheduleTaskService.GetTaskByTypeAsync(BomInventoryDefaults.HeartbeatTaskType);
         if (heartbeatTask is not null)
             await scheduleTaskService.DeleteTaskAsync(heartbeatTask);
 
