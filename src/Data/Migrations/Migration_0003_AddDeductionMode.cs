@@ -16,7 +16,7 @@ public class Migration_0003_AddDeductionMode : Migration
         if (Schema.Table(tableName).Exists() && !Schema.Table(tableName).Column("DeductionModeId").Exists())
         {
             Alter.Table(tableName)
-                .AddColumn("DeductionModeId").AsInt32().NotNullable().SetExistingRowsTo(10);
+                .AddColumn("DeductionModeId").AsInt32().NotNullable().SetExistingRowsTo((int)RecipeDeductionMode.AssembleOnSale);
         }
     }
 
