@@ -176,7 +176,7 @@ public class BomInventoryPlugin(
             await settingService.SaveSettingAsync(widgetSettings);
         }
 
-        await localizationService.DeleteLocaleResourcesAsync("Plugins.Misc.BomInventory");
+        await localizationService.DeleteLocaleResourcesAsync(BomInventoryDefaults.LocalePrefix);
         await localizationService.DeleteLocaleResourcesAsync("Security.Permission.Misc.BomInventory");
 
         foreach (var systemName in BomInventoryPermissionConfigManager.AllPermissionSystemNames)

@@ -35,7 +35,7 @@ namespace Nop.Plugin.Misc.BomInventory.Infrastructure
 
         public async Task HandleEventAsync(AdminMenuCreatedEvent eventMessage)
         {
-            var plugin = await _pluginManager.LoadPluginBySystemNameAsync("Misc.BomInventory");
+            var plugin = await _pluginManager.LoadPluginBySystemNameAsync(BomInventoryDefaults.SystemName);
             if (plugin == null)
             {
                 return;
@@ -43,7 +43,7 @@ namespace Nop.Plugin.Misc.BomInventory.Infrastructure
 
             var root = new AdminMenuItem
             {
-                SystemName = "Misc.BomInventory.Menu",
+                SystemName = BomInventoryDefaults.MenuRootSystemName,
                 Title = await _localizationService.GetResourceAsync(Resource("Menu.Root")),
                 Visible = true,
                 IconClass = "fas fa-cubes"

@@ -18,7 +18,7 @@ public class ProductRecipeService(
 {
     private async Task InvalidateRecipeCacheAsync()
     {
-        await staticCacheManager.RemoveByPrefixAsync("Nop.plugin.misc.bominventory.recipe.");
+        await staticCacheManager.RemoveByPrefixAsync(BomInventoryDefaults.RecipeCachePrefix);
     }
 
     public virtual async Task<ProductRecipe> GetRecipeByIdAsync(int recipeId)
