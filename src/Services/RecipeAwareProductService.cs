@@ -169,7 +169,7 @@ public class RecipeAwareProductService : ProductService
             }
 
             var waste = component.WastePercent > 0m ? component.WastePercent : 0m;
-            var raw = (decimal)quantityToChange * component.Quantity *
+            var raw = quantityToChange * component.Quantity *
                 (1m + waste / 100m) + component.RemainderAccumulator;
             var applied = (int)Math.Truncate(raw);
             component.RemainderAccumulator = raw - applied;

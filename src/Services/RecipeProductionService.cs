@@ -73,7 +73,7 @@ public class RecipeProductionService : IRecipeProductionService
                 continue; // graceful skip
 
             var waste = component.WastePercent > 0m ? component.WastePercent : 0m;
-            var raw = (decimal)(-quantity) * component.Quantity *
+            var raw = -quantity * component.Quantity *
                 (1m + waste / 100m) + component.RemainderAccumulator;
             var applied = (int)Math.Truncate(raw);
             component.RemainderAccumulator = raw - applied;
