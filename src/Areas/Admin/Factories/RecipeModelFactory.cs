@@ -151,7 +151,7 @@ public class RecipeModelFactory : IRecipeModelFactory
                     }
                 }
 
-                var row = new RecipeListModel.RecipeRow
+                return new RecipeListModel.RecipeRow
                 {
                     Id = recipe.Id,
                     FinishedProductId = recipe.FinishedProductId,
@@ -165,8 +165,6 @@ public class RecipeModelFactory : IRecipeModelFactory
                     HasMissingComponent = hasMissing,
                     UpdatedOn = (await _dateTimeHelper.ConvertToUserTimeAsync(recipe.UpdatedOnUtc, DateTimeKind.Utc)).ToString("g")
                 };
-
-                return row;
             });
         });
     }
