@@ -57,7 +57,7 @@ namespace Nop.Plugin.Misc.BomInventory.Data.Migrations
             CreateTableIfNotExists<RecipeComponent>();
 
             //per-recipe deduction mode. The column defaults every pre-existing row to
-            //Automatic (10) - zero behavior change for them
+            //AssembleOnSale (10) - zero behavior change for them
             var recipeTable = NameCompatibilityManager.GetTableName(typeof(ProductRecipe));
             if (!_createdTables.Contains(typeof(ProductRecipe)) && Schema.Table(recipeTable).Exists() &&
                 !Schema.Table(recipeTable).Column("DeductionModeId").Exists())
