@@ -23,9 +23,9 @@ namespace Nop.Plugin.Misc.BomInventory.Infrastructure
             services.AddScoped<IBomInventoryLicenseService, BomInventoryLicenseService>();
 
             //online license validation heartbeat
-            services.AddHttpClient("bom-inventory-license-heartbeat", client =>
+            services.AddHttpClient(BomInventoryLicenseDefaults.HeartbeatHttpClientName, client =>
             {
-                client.Timeout = TimeSpan.FromSeconds(8);
+                client.Timeout = TimeSpan.FromSeconds(BomInventoryLicenseDefaults.OnlineValidationTimeoutSeconds);
             });
             services.AddScoped<ILicenseHeartbeatService, LicenseHeartbeatService>();
 
