@@ -110,6 +110,7 @@ public class RecipeModelFactory : IRecipeModelFactory
 
         // hook active = the resolved product service is the recipe-aware one
         searchModel.HookActive = _productService is RecipeAwareProductService;
+        searchModel.ResolvedProductServiceType = _productService.GetType().Name;
 
         searchModel.SetGridPageSize();
 

@@ -65,5 +65,10 @@ public record RecipeSearchModel : BaseSearchModel
     /// </summary>
     public bool HookActive { get; set; }
 
+    /// <summary>
+    /// Gets or sets the resolved name of the product service type.
+    /// </summary>
+    public string ResolvedProductServiceType { get; set; }
+
     #endregion
 }
